@@ -7,9 +7,10 @@ using System.Linq;
 using CSVReader;
 
 var file = args[0];
+var header = !(args.Length > 1 && args[1] == "noheader");
 if (new[] { ".xls", ".xlsx", ".xlsb" }.Contains(Path.GetExtension(file).ToLowerInvariant()))
 {
-    foreach (DataTable table in new ExcelImport(file).readExcel.Tables)
+    foreach (DataTable table in new ExcelImport(file, header).readExcel.Tables)
     {
         Console.WriteLine(table.TableName);
         PrintRows(table);
@@ -17,13 +18,12 @@ if (new[] { ".xls", ".xlsx", ".xlsb" }.Contains(Path.GetExtension(file).ToLowerI
 }
 else
 {
-    var table = new CsvImport(file, !(args.Length > 1 && args[1] == "noheader")).readCSV;
-    Console.WriteLine(string.Join("\t", table.Columns.Cast<DataColumn>().Select(column => column.ColumnName)));
-    PrintRows(table);
+    PrintRows(new CsvImport(file, header).readCSV);
 }
 
 static void PrintRows(DataTable table)
 {
+    Console.WriteLine(string.Join("\t", table.Columns.Cast<DataColumn>().Select(column => column.ColumnName)));
     foreach (DataRow row in table.Rows)
         Console.WriteLine(string.Join("\t", row.ItemArray));
 }

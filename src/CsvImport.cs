@@ -100,6 +100,8 @@ namespace CSVReader
                     {
                         ColumnValues = Fulltext.Split(',');
                         if (ColumnValues.Length > maxValueCount) maxValueCount = ColumnValues.Length;
+                        for (int j = csvData.Columns.Count; j < ColumnValues.Length; j++)
+                            csvData.Columns.Add(new DataColumn("Column " + (j + 1), typeof(string)));
                         csvData.Rows.Add(ColumnValues);
                         Fulltext = "";
                         ColumnValues = null;
@@ -125,15 +127,15 @@ namespace CSVReader
 
         public ExcelImport(string fileName, bool firstRowContainsFieldNames = true)
         {
-            readExcel = NewDataSet(fileName);
+            readExcel = NewDataSet(fileName, firstRowContainsFieldNames);
             originalExcel = readExcel.Copy();
         }
 
-        private DataSet NewDataSet(string fileName)
+        private DataSet NewDataSet(string fileName, bool firstRowContainsFieldNames)
         {
             var result = new DataSet();
                 string excelConnectionString = @"Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + fileName +
-                                   ";Extended Properties=\"Excel 12.0;IMEX=1;HDR=NO;TypeGuessRows=0;ImportMixedTypes=Text\"";
+                                   ";Extended Properties=\"Excel 12.0;IMEX=1;HDR=" + (firstRowContainsFieldNames ? "YES" : "NO") + ";TypeGuessRows=0;ImportMixedTypes=Text\"";
 
             using (OleDbConnection connection = new OleDbConnection(excelConnectionString))
             {
@@ -141,10 +143,10 @@ namespace CSVReader
                 {
                     connection.Open();
                 }
-                catch
+                catch (Exception e)
                 {
                     throw new Exception("Need to download 2007 Office System Driver: Data Connectivity Components (free) or Microsoft Access Database Engine 2010 Redistributable (free) in order to proceed.\nDownload link: https://www.microsoft.com/en-us/download/details.aspx?id=23734\n" +
-                "Or download from here: https://www.microsoft.com/en-us/download/details.aspx?id=13255");
+                "Or download from here: https://www.microsoft.com/en-us/download/details.aspx?id=13255", e);
                 }
                 DataTable dt = connection.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, new Object[] { null, null, null, "TABLE" });
                 using (OleDbCommand command = connection.CreateCommand())
@@ -158,9 +160,9 @@ namespace CSVReader
                         {
                             dataAdapter.Fill(table);
                             }
-                        catch
+                        catch (Exception e)
                         {
-                        throw new Exception("Error reading data from file. Check whether the file format is supported.");
+                        throw new Exception("Error reading data from file. Check whether the file format is supported.", e);
                     }
                     
                     try

@@ -1,6 +1,7 @@
 // Stand-in for System.Data.OleDb with the Microsoft.ACE.OLEDB.12.0 Excel driver, which works on Windows only.
 // It reads the workbook named by the connection string's Data Source with ExcelDataReader, as the
-// connection string asks (HDR=NO, IMEX=1): no header row, columns F1..Fn, every cell as text.
+// connection string asks (IMEX=1): every cell as text; HDR=YES names the columns from the first row,
+// HDR=NO names them F1..Fn (as does HDR=YES for an empty or repeated name).
 using System.Data.Common;
 using System.IO;
 using System.Text;
@@ -16,11 +17,14 @@ namespace System.Data.OleDb
     public class OleDbConnection : IDisposable
     {
         private readonly string fileName;
+        private readonly bool header;
         internal DataSet sheets;
 
         public OleDbConnection(string connectionString)
         {
-            fileName = new DbConnectionStringBuilder { ConnectionString = connectionString }["Data Source"].ToString();
+            var builder = new DbConnectionStringBuilder { ConnectionString = connectionString };
+            fileName = builder["Data Source"].ToString();
+            header = builder["Extended Properties"].ToString().Contains("HDR=YES");
         }
 
         public void Open()
@@ -35,6 +39,14 @@ namespace System.Data.OleDb
                     var sheet = sheets.Tables.Add(reader.Name);
                     for (var i = 1; i <= reader.FieldCount; i++)
                         sheet.Columns.Add("F" + i);
+
+                    if (header && reader.Read())
+                        for (var i = 0; i < reader.FieldCount; i++)
+                        {
+                            var name = reader.GetValue(i)?.ToString();
+                            if (!string.IsNullOrEmpty(name) && !sheet.Columns.Contains(name))
+                                sheet.Columns[i].ColumnName = name;
+                        }
 
                     while (reader.Read())
                     {

@@ -69,12 +69,13 @@ namespace CSVReader.Tests
             Assert.Equal(new[] { "People", "Prices" }, import.readExcel.Tables.Cast<DataTable>().Select(table => table.TableName));
             Assert.Equal("Prices$", import.sheetNamesDictionary["Prices"]);
             var people = import.readExcel.Tables["People"];
-            Assert.Equal(new object[] { "Anna", "7" }, people.Rows[1].ItemArray);
-            Assert.Equal(DBNull.Value, people.Rows[2]["F2"]);
-            Assert.Equal("1.5", import.readExcel.Tables["Prices"].Rows[0]["F2"]);
+            Assert.Equal(new[] { "Name", "Age" }, ColumnNames(people));
+            Assert.Equal(new object[] { "Anna", "7" }, people.Rows[0].ItemArray);
+            Assert.Equal(DBNull.Value, people.Rows[1]["Age"]);
+            Assert.Equal("2", import.readExcel.Tables["Prices"].Rows[0]["1.5"]);
 
-            people.Rows[0]["F1"] = "changed";
-            Assert.Equal("Name", import.originalExcel.Tables["People"].Rows[0]["F1"]);
+            people.Rows[0]["Name"] = "changed";
+            Assert.Equal("Anna", import.originalExcel.Tables["People"].Rows[0]["Name"]);
         }
 
         [Fact]
