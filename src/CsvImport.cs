@@ -56,7 +56,6 @@ namespace CSVReader
             }
             catch
             {
-                result = null;
                 result = new CSVImportByReadingLines(fileName).readCSV;
             }
 
@@ -88,11 +87,8 @@ namespace CSVReader
                 //must same as the file column count , otherwise add will error out
                 for (int i = 0; i < 500; i++)
                 {
-                    int j = i + 1;
-                    csvData.Columns.Add(new DataColumn("Column " + j, typeof(string)));
+                    csvData.Columns.Add(new DataColumn("Column " + (i + 1), typeof(string)));
                 }
-
-                Fulltext = "";
 
                 using (StreamReader sr = new StreamReader(fileName))
                 {
@@ -103,8 +99,6 @@ namespace CSVReader
                         for (int j = csvData.Columns.Count; j < ColumnValues.Length; j++)
                             csvData.Columns.Add(new DataColumn("Column " + (j + 1), typeof(string)));
                         csvData.Rows.Add(ColumnValues);
-                        Fulltext = "";
-                        ColumnValues = null;
                     }
                 }
 
