@@ -81,20 +81,21 @@ namespace CSVReader
             if (File.Exists(fileName))
             {
 
-                string Fulltext;
+                string line;
                 string[] ColumnValues;
                 int maxValueCount = 0;
                 //must same as the file column count , otherwise add will error out
                 for (int i = 0; i < 500; i++)
                 {
-                    csvData.Columns.Add(new DataColumn("Column " + (i + 1), typeof(string)));
+                    int j = i + 1;
+                    csvData.Columns.Add(new DataColumn("Column " + j, typeof(string)));
                 }
 
                 using (StreamReader sr = new StreamReader(fileName))
                 {
-                    while ((Fulltext = sr.ReadLine()) != null)
+                    while ((line = sr.ReadLine()) != null)
                     {
-                        ColumnValues = Fulltext.Split(',');
+                        ColumnValues = line.Split(',');
                         if (ColumnValues.Length > maxValueCount) maxValueCount = ColumnValues.Length;
                         for (int j = csvData.Columns.Count; j < ColumnValues.Length; j++)
                             csvData.Columns.Add(new DataColumn("Column " + (j + 1), typeof(string)));
